@@ -1,0 +1,55 @@
+using System;
+using Microsoft.AspNetCore.Mvc;
+using ToDoList.Models;
+using ToDoList.DBContexts;
+using ToDoList.Models.ViewModels;
+using Microsoft.AspNetCore.Http;
+
+namespace ToDoList.Controllers
+{
+    public class HomeController : Controller
+    {
+        public IActionResult Index()
+        {
+            var viewModel = DBManager.Instance.GetAllToDos();
+
+            viewModel.ToDoItem = new ToDoItem();
+
+            return View(viewModel);
+        }
+        public RedirectResult Insert(ToDoItem toDoItem)
+        {
+            var isValidModelState = TryUpdateModelAsync(toDoItem);
+
+            DBManager.Instance.InsertToDo(toDoItem);
+
+            return Redirect(Url.ActionLink("Index"));
+        }
+
+        public JsonResult Delete(int id)
+        {
+            DBManager.Instance.DeleteToDo(id);
+
+            var viewModel = DBManager.Instance.GetAllToDos();
+
+            return Json(viewModel.ToDoItems);
+        }
+
+        [HttpGet]
+        public JsonResult PopulateForm(int id)
+        {
+            var viewModel = DBManager.Instance.GetAllToDos();
+            var result = viewModel.ToDoItems.Find(p => p.Id == id);
+
+            return Json(result);
+        }
+
+        public RedirectResult Update(ToDoItem toDoItem)
+        {
+            var isValidModelState = TryUpdateModelAsync(toDoItem);
+            DBManager.Instance.Update(toDoItem);
+
+            return Redirect(Url.ActionLink("Index"));
+        }
+    }
+}

@@ -558,10 +558,11 @@ namespace uk.org.elrara.todolist
                 xmlWriter.Flush();
                 xmlWriter.Close();
                 DataChanged = false;
-                // The text box is set while LoadingData is false, so TxtListNameTextChanged copies
-                // this decorated text into m_sProjectName and marks the list changed again. The
-                // unconditional reset below clears only the flag.
+                // The text box is set while LoadingData is true, so TxtListNameTextChanged does not
+                // copy this decorated text into m_sProjectName.
+                LoadingData = true;
                 txtListName.Text = m_sProjectName + " [v" + m_sFileVersion + " - " + m_sLastModified + "]";
+                LoadingData = false;
             }
             DataChanged = false;
         }
@@ -704,11 +705,10 @@ namespace uk.org.elrara.todolist
 
         private void TreeTasksAfterLabelEdit(object sender, System.Windows.Forms.NodeLabelEditEventArgs e)
         {
-            if(!LoadingData)
+            // e.Label is null when the user cancels the edit without changing the text.
+            if(!LoadingData && e.Label != null)
             {
                 TodoListTreeNode pNode = e.Node as TodoListTreeNode;
-                // e.Label is null when the user cancels the edit without changing the text, and
-                // that null is still stored as the title.
                 pNode.Task.Title = e.Label;
                 m_bDataChanged = true;
             }

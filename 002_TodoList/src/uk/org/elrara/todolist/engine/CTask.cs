@@ -100,25 +100,25 @@ namespace uk.org.elrara.todolist.engine
 				// The setter also fills the string field. writeToXml treats a non-null string
 				// field as "this date was set", so a date left at DateTime's default is never
 				// written.
-				m_strCreationDate=FormatDateString (value.ToString("yyyy-mm-dd"));
+				m_strCreationDate=FormatDateString (value.ToString("yyyy-MM-dd"));
 			}
 		}
 		public DateTime DoneDate { get { return m_dtDoneDate;} 
 			set 
 			{
 				m_dtDoneDate = value;
-				m_strDoneDate=FormatDateString (value.ToString("yyyy-mm-dd"));
+				m_strDoneDate=FormatDateString (value.ToString("yyyy-MM-dd"));
 			}
 		}
-		public string DoneDateStr { get { return m_dtDoneDate.ToString("yyyy-mm-dd");}}
+		public string DoneDateStr { get { return m_dtDoneDate.ToString("yyyy-MM-dd");}}
 		public DateTime DueDate { get { return m_dtDueDate;} 
 			set 
 			{
 				m_dtDueDate=value;
-				m_strDueDate=FormatDateString (value.ToString("yyyy-mm-dd"));
+				m_strDueDate=FormatDateString (value.ToString("yyyy-MM-dd"));
 			}
 		}
-		public string DueDateStr { get { return m_dtDueDate.ToString("yyyy-mm-dd");}}
+		public string DueDateStr { get { return m_dtDueDate.ToString("yyyy-MM-dd");}}
 		public string FileLink { get { return m_strFileLink;} set { m_strFileLink=value;} }
 		public string FileRefPath { get { return m_strFileRefPath;} set { m_strFileRefPath=value;} }
 		public float HoursEst { get { return m_sngHoursEst;} set { m_sngHoursEst=value;} }
@@ -181,10 +181,10 @@ namespace uk.org.elrara.todolist.engine
 			set 
 			{
 				m_dtStartDate=value;
-				m_strStartDate=FormatDateString (value.ToString("yyyy-mm-dd"));
+				m_strStartDate=FormatDateString (value.ToString("yyyy-MM-dd"));
 			}
 		}
-		public string StartDateStr { get { return m_dtStartDate.ToString("yyyy-mm-dd");}}
+		public string StartDateStr { get { return m_dtStartDate.ToString("yyyy-MM-dd");}}
 		public string Status { get { return m_strStatus;} set { m_strStatus=value;} }
 		/// <summary>
 		/// Parsing the value's own string gives back the same Int16, so this returns m_iTaskId.
@@ -465,7 +465,7 @@ namespace uk.org.elrara.todolist.engine
 			// LASTMOD is the time of writing, not a stored field. Both LASTMOD attributes come
 			// from this one value, so they agree.
 			DateTime time = DateTime.Now;
-			xmlWriter.WriteAttributeString("","LASTMODSTRING", "", time.ToString("yyyy-mm-dd"));
+			xmlWriter.WriteAttributeString("","LASTMODSTRING", "", time.ToString("yyyy-MM-dd"));
 			xmlWriter.WriteAttributeString("", "LASTMOD", "", CommonFunctions.DateTimeToOleDate(time).ToString());
 			if (null!=AllocatedBy && ""!=AllocatedBy)
 				xmlWriter.WriteAttributeString("","ALLOCATEDBY", "",AllocatedBy);
@@ -486,17 +486,17 @@ namespace uk.org.elrara.todolist.engine
 			// This is written only when the CreationDate setter has run; see the date setters.
 			if ( null!=m_strCreationDate )
 			{
-				xmlWriter.WriteAttributeString("","CREATIONDATESTRING", "", CreationDate.ToString("yyyy-mm-dd"));
+				xmlWriter.WriteAttributeString("","CREATIONDATESTRING", "", CreationDate.ToString("yyyy-MM-dd"));
 				xmlWriter.WriteAttributeString("","CREATIONDATE", "", CommonFunctions.DateTimeToOleDate(CreationDate).ToString());
 			}
 			if ( null!=m_strDueDate )
 			{
-				xmlWriter.WriteAttributeString("","DUEDATESTRING", "", DueDate.ToString("yyyy-mm-dd"));
+				xmlWriter.WriteAttributeString("","DUEDATESTRING", "", DueDate.ToString("yyyy-MM-dd"));
 				xmlWriter.WriteAttributeString("","DUEDATE", "", CommonFunctions.DateTimeToOleDate(DueDate).ToString());
 			}
 			if ( null!=m_strDoneDate )
 			{
-				xmlWriter.WriteAttributeString("","DONEDATESTRING", "", DoneDate.ToString("yyyy-mm-dd"));
+				xmlWriter.WriteAttributeString("","DONEDATESTRING", "", DoneDate.ToString("yyyy-MM-dd"));
 				xmlWriter.WriteAttributeString("","DONEDATE", "", CommonFunctions.DateTimeToOleDate(DoneDate).ToString());
 			}
 			// PercentComplete is kept within 0-100 by its setter, so this attribute is always
@@ -521,7 +521,7 @@ namespace uk.org.elrara.todolist.engine
 			}
 			if ( null!=m_strStartDate )
 			{
-				xmlWriter.WriteAttributeString("","STARTDATESTRING", "", StartDate.ToString("yyyy-mm-dd"));
+				xmlWriter.WriteAttributeString("","STARTDATESTRING", "", StartDate.ToString("yyyy-MM-dd"));
 				xmlWriter.WriteAttributeString("","STARTDATE", "", CommonFunctions.DateTimeToOleDate(StartDate).ToString());
 			}
 			if ( null!=Status )

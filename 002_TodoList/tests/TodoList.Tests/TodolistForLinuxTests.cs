@@ -132,6 +132,81 @@ namespace TodoList.Tests
         }
 
         [Fact]
+        public void TickingATaskCompletesItInTheSavedFileAndUntickingReopensIt()
+        {
+            string file = WriteSample();
+            TodolistCtrl list = Open(file);
+            TodoListTreeNode second = Node(list, 1);
+
+            second.Checked = true;
+            Assert.True(list.DataChanged);
+            list.WriteToXml();
+            Assert.Equal("100", ((XmlElement)Saved(file).SelectSingleNode("TASK[@TITLE='Second']")).GetAttribute("PERCENTDONE"));
+
+            second.Checked = false;
+            Assert.True(list.DataChanged);
+            list.WriteToXml();
+            Assert.Equal("0", ((XmlElement)Saved(file).SelectSingleNode("TASK[@TITLE='Second']")).GetAttribute("PERCENTDONE"));
+        }
+
+        [Fact]
+        public void CopyCutPasteAndDeleteActOnWholeSubtrees()
+        {
+            TodolistCtrl list = Open(WriteSample());
+            TreeView tree = Tree(list);
+
+            tree.SelectedNode = Node(list, 0);
+            Get<MenuItem>(list, "copyToolStripMenuItem").PerformClick();
+            tree.SelectedNode = Node(list, 1);
+            Get<MenuItem>(list, "pasteToolStripMenuItem").PerformClick();
+            TodoListTreeNode copy = (TodoListTreeNode)Node(list, 1).Nodes[0];
+            Assert.Equal("Parent", copy.Text);
+            Assert.Equal("Parent notes", copy.Task.CommentsStr);
+            Assert.NotSame(Node(list, 0).Task, copy.Task);
+            Assert.Equal(new[] { "Done child", "Open child" }, copy.Nodes.Cast<TreeNode>().Select(n => n.Text));
+            Assert.True(copy.Nodes[0].Checked);
+            Assert.True(list.DataChanged);
+
+            tree.SelectedNode = Node(list, 1);
+            Get<MenuItem>(list, "cutToolStripMenuItem").PerformClick();
+            Assert.Equal("Parent", Assert.Single(tree.Nodes.Cast<TreeNode>()).Text);
+            tree.SelectedNode = null;
+            Get<MenuItem>(list, "pasteToolStripMenuItem").PerformClick();
+            Assert.Equal("Second", Node(list, 1).Text);
+            Assert.Equal(2, Node(list, 1).Nodes[0].Nodes.Count);
+
+            tree.SelectedNode = Node(list, 0);
+            Get<MenuItem>(list, "deleteToolStripMenuItem").PerformClick();
+            Assert.Equal("Second", Assert.Single(tree.Nodes.Cast<TreeNode>()).Text);
+        }
+
+        [Fact]
+        public void TheEditMenuActsOnTheSelectedListAndTheStatusBarCountsTheLists()
+        {
+            using (MainForm form = new MainForm(PreferencesXml.GetPreferences(typeof(MainForm).Assembly)))
+            {
+                Call(form, "OpenTodolistFile", WriteSample());
+                Call(form, "OpenTodolistFile", WriteSample());
+                StatusBar bar = Get<StatusBar>(form, "statusBar1");
+                Assert.Equal("2 lists loaded", bar.Panels[0].Text);
+                TabControl tabs = Get<TabControl>(form, "tabControl1");
+                TodolistCtrl first = (TodolistCtrl)tabs.TabPages[0].Controls[0];
+                TodolistCtrl second = (TodolistCtrl)tabs.TabPages[1].Controls[0];
+
+                tabs.SelectedIndex = 0;
+                Tree(first).SelectedNode = Node(first, 1);
+                Get<MenuItem>(form, "mnuEditCut").PerformClick();
+                tabs.SelectedIndex = 1;
+                Get<MenuItem>(form, "mnuEditPaste").PerformClick();
+
+                Assert.Single(Tree(first).Nodes);
+                Assert.Equal("Second", Node(second, 2).Text);
+                Call(form, "MnuFileCloseClick", form, EventArgs.Empty);
+                Assert.Equal("1 lists loaded", bar.Panels[0].Text);
+            }
+        }
+
+        [Fact]
         public void RenamingATaskKeepsTheTitleUnlessTheEditIsCancelled()
         {
             TodolistCtrl list = Open(WriteSample());
@@ -181,6 +256,7 @@ namespace TodoList.Tests
                 Call(form, "MnuFileNewClick", form, EventArgs.Empty);
                 TabControl tabs = Get<TabControl>(form, "tabControl1");
                 Assert.Equal(new[] { "Sample", "Untitled" }, new[] { tabs.TabPages[0].Text, tabs.TabPages[1].Text });
+                Assert.Equal("Untitled", Get<TextBox>(tabs.TabPages[1].Controls[0], "txtListName").Text);
                 ((TodolistCtrl)tabs.TabPages[0].Controls[0]).DataChanged = true;
 
                 Call(form, "MnuFileExitClick", form, EventArgs.Empty);

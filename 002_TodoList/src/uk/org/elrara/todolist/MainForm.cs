@@ -128,6 +128,10 @@ namespace uk.org.elrara.todolist
 			// 
 			this.statusBar1.Location = new System.Drawing.Point(0, 300);
 			this.statusBar1.Name = "statusBar1";
+			this.statusBar1.Panels.AddRange(new System.Windows.Forms.StatusBarPanel[] {
+						this.statLoadedListCount,
+						this.statPlatform});
+			this.statusBar1.ShowPanels = true;
 			this.statusBar1.Size = new System.Drawing.Size(520, 22);
 			this.statusBar1.TabIndex = 0;
 			// 
@@ -156,16 +160,19 @@ namespace uk.org.elrara.todolist
 			// 
 			this.mnuEditCut.Index = 0;
 			this.mnuEditCut.Text = "Cut";
+			this.mnuEditCut.Click += new System.EventHandler(this.MnuEditClick);
 			// 
 			// mnuEditCopy
 			// 
 			this.mnuEditCopy.Index = 1;
 			this.mnuEditCopy.Text = "&Copy";
+			this.mnuEditCopy.Click += new System.EventHandler(this.MnuEditClick);
 			// 
 			// mnuEditPaste
 			// 
 			this.mnuEditPaste.Index = 2;
 			this.mnuEditPaste.Text = "&Paste";
+			this.mnuEditPaste.Click += new System.EventHandler(this.MnuEditClick);
 			// 
 			// mainMenu1
 			// 
@@ -379,7 +386,11 @@ namespace uk.org.elrara.todolist
 			TodolistCtrl todolist = currentTabPage.Controls[0] as TodolistCtrl;
 			// The list is written before its tab is removed, so closing keeps the latest edits.
 			todolist.WriteToXml();
+			// Under Mono, removing the last tab while the focus is inside it throws, so the focus
+			// moves to the tab control first.
+			tabControl1.Focus();
 			tabControl1.TabPages.Remove(currentTabPage);
+			statLoadedListCount.Text = tabControl1.TabPages.Count + " lists loaded";
 		}
 
 		/// <summary>
@@ -391,6 +402,25 @@ namespace uk.org.elrara.todolist
 			// Every list is saved and the open-file keys are recorded before the form closes.
 			this.SetupLoadedFilePrefs();
 			this.Close();
+		}
+
+		/// <summary>
+		/// Edit menu Cut, Copy and Paste act on the list of the selected tab as its context menu does
+		/// </summary>
+		private void MnuEditClick(object sender, EventArgs e)
+		{
+			TabPage currentTabPage = tabControl1.SelectedTab;
+			if (currentTabPage == null)
+			{
+				return;
+			}
+			TodolistCtrl todolist = currentTabPage.Controls[0] as TodolistCtrl;
+			if (sender == mnuEditCut)
+				todolist.CutToolStripMenuItemClick(sender, e);
+			else if (sender == mnuEditCopy)
+				todolist.CopyToolStripMenuItemClick(sender, e);
+			else
+				todolist.PasteToolStripMenuItemClick(sender, e);
 		}
 
 		/// <summary>
@@ -512,6 +542,7 @@ namespace uk.org.elrara.todolist
 				tabControl1.TabPages.Add(tabPage);
 				tabPage.Text = todolist.ListName;
 				tabPage.Dock = DockStyle.Fill;
+				statLoadedListCount.Text = tabControl1.TabPages.Count + " lists loaded";
 			}
 			catch (Exception exception)
 			{

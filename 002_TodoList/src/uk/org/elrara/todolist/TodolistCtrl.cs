@@ -89,7 +89,14 @@ namespace uk.org.elrara.todolist
         public string ListName
         {
             get { return m_sProjectName; }
-            set { m_sProjectName = value; }
+            set
+            {
+                m_sProjectName = value;
+                // Shown while LoadingData is true, so TxtListNameTextChanged takes it as no edit.
+                LoadingData = true;
+                this.txtListName.Text = value;
+                LoadingData = false;
+            }
         }
 
         public bool DataChanged
@@ -190,6 +197,7 @@ namespace uk.org.elrara.todolist
             this.treeTasks.TabIndex = 1;
             this.treeTasks.AfterLabelEdit += new System.Windows.Forms.NodeLabelEditEventHandler(this.TreeTasksAfterLabelEdit);
             this.treeTasks.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.TreeTasksAfterSelect);
+            this.treeTasks.AfterCheck += new System.Windows.Forms.TreeViewEventHandler(this.TreeTasksAfterCheck);
             this.treeTasks.MouseDown += new System.Windows.Forms.MouseEventHandler(this.TreeTasksMouseDown);
             this.treeTasks.KeyDown += new System.Windows.Forms.KeyEventHandler(this.TreeTasksKeyDown);
             // 
@@ -258,7 +266,7 @@ namespace uk.org.elrara.todolist
             this.txtListName.Name = "txtListName";
             this.txtListName.Size = new System.Drawing.Size(400, 20);
             this.txtListName.TabIndex = 3;
-            this.txtListName.Text = "textBox1";
+            this.txtListName.Text = "";
             this.txtListName.TextChanged += new System.EventHandler(this.TxtListNameTextChanged);
             // 
             // TodolistCtrl
@@ -292,6 +300,19 @@ namespace uk.org.elrara.todolist
             }
         }
 		
+
+        /// <summary>
+        /// A tick or untick by the user completes the task or reopens it. ReadFromXml ticks the
+        /// boxes itself while LoadingData is true, and that is no change.
+        /// </summary>
+        private void TreeTasksAfterCheck(object sender, System.Windows.Forms.TreeViewEventArgs e)
+        {
+            if (!LoadingData)
+            {
+                ((TodoListTreeNode)e.Node).Clicked(e.Node.Checked);
+                m_bDataChanged = true;
+            }
+        }
 		#endregion
 
         #region File Management
@@ -655,23 +676,53 @@ namespace uk.org.elrara.todolist
             treeTasks.Nodes.Add(treeNode);
         }
 
+        /// <summary>
+        /// The tasks kept by Cut or Copy, as the TASK elements that WriteToXml would write; every
+        /// list pastes from the same copy.
+        /// </summary>
+        static string m_sCopiedTasks = null;
+
         private void DeleteToolStripMenuItemClick(object sender, EventArgs e)
         {
+            TodoListTreeNode pNode = treeTasks.SelectedNode as TodoListTreeNode;
+            if (pNode == null)
+                return;
+            this.taskDetailsCtrl1.Task = null;
+            pNode.Remove();
+            this.DataChanged = true;
         }
 
-        private void CutToolStripMenuItemClick(object sender, EventArgs e)
+        public void CutToolStripMenuItemClick(object sender, EventArgs e)
         {
-
+            if (treeTasks.SelectedNode == null)
+                return;
+            CopyToolStripMenuItemClick(sender, e);
+            DeleteToolStripMenuItemClick(sender, e);
         }
 
-        private void CopyToolStripMenuItemClick(object sender, EventArgs e)
+        public void CopyToolStripMenuItemClick(object sender, EventArgs e)
         {
-
+            TodoListTreeNode pNode = treeTasks.SelectedNode as TodoListTreeNode;
+            if (pNode == null)
+                return;
+            StringWriter stringWriter = new StringWriter();
+            XmlTextWriter xmlWriter = new XmlTextWriter(stringWriter);
+            OutputNodes(xmlWriter, pNode);
+            xmlWriter.Close();
+            m_sCopiedTasks = stringWriter.ToString();
         }
 
-        private void PasteToolStripMenuItemClick(object sender, EventArgs e)
+        public void PasteToolStripMenuItemClick(object sender, EventArgs e)
         {
-
+            if (m_sCopiedTasks == null)
+                return;
+            XmlDocument xmlDoc = new XmlDocument();
+            xmlDoc.LoadXml(m_sCopiedTasks);
+            TodoListTreeNode tnParent = treeTasks.SelectedNode as TodoListTreeNode;
+            this.AppendTask(tnParent, xmlDoc.DocumentElement);
+            if (tnParent != null)
+                tnParent.Expand();
+            this.DataChanged = true;
         }
         
         //treeTasks key handler

@@ -9,7 +9,8 @@ namespace ToDoList.DBContexts
 {
     public class DBManager
     {
-        static string _connectionString { get; set; } = "Data Source=dbserver.example;Initial Catalog=db_ToDoList;Integrated Security=True";
+        /* The setting ConnectionStrings:ToDoList, given by Program.cs */
+        internal static string _connectionString { get; set; }
 
         /* Singleton DBManager */
         private static DBManager _instance = null;

@@ -7,6 +7,7 @@ using System.Windows;
 using TodoList.Helpers;
 using TodoList.Models;
 using TodoList.Services;
+using AppSettings = TodoList.Models.AppSettings;
 using TodoList.Views;
 
 namespace TodoList

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Input;
 using TodoList.Models;
 using TodoList.Services;
+using AppSettings = TodoList.Models.AppSettings;
 
 namespace TodoList.ViewModels;
 

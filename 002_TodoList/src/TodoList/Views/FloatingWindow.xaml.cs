@@ -12,7 +12,7 @@ using TodoList.Services;
 using System.Linq;
 using DragDrop = System.Windows.DragDrop;
 using Mouse = System.Windows.Input.Mouse;
-using Cursor = System.Windows.Forms.Cursor;
+using FormsCursor = System.Windows.Forms.Cursor;
 
 namespace TodoList.Views
 {
@@ -61,6 +61,7 @@ namespace TodoList.Views
             InitializeComponent();
             _vm = new TodayTodoViewModel();
             DataContext = _vm;
+            System.Windows.Data.CollectionViewSource.GetDefaultView(_vm.Tasks).Filter = _vm.ShowTask;
 
             var s = DataService.Instance.Settings;
             Left = s.FloatingWindowLeft;
@@ -563,7 +564,7 @@ namespace TodoList.Views
 
             // Cursor.Position gives device pixels in screen coordinates. These are used instead of
             // WPF mouse positions, which move with the window while it is being dragged.
-            _windowDragStartScreen = new Point(Cursor.Position.X, Cursor.Position.Y);
+            _windowDragStartScreen = new Point(FormsCursor.Position.X, FormsCursor.Position.Y);
             _windowDragStartLeft = Left;
             _windowDragStartTop = Top;
             // Subtree capture keeps move and up events coming while the cursor is outside the
@@ -586,7 +587,7 @@ namespace TodoList.Views
                 return;
             }
 
-            var screenPoint = new Point(Cursor.Position.X, Cursor.Position.Y);
+            var screenPoint = new Point(FormsCursor.Position.X, FormsCursor.Position.Y);
             var delta = screenPoint - _windowDragStartScreen;
             var source = PresentationSource.FromVisual(this);
             // The device-pixel delta is converted to WPF units. Without this the window would move
@@ -807,6 +808,7 @@ namespace TodoList.Views
                 {
                     DataService.Instance.SaveTodayTasks();
                     UpdateTaskCount();
+                    System.Windows.Data.CollectionViewSource.GetDefaultView(_vm.Tasks).Refresh();
                 }
             }
         }
@@ -945,6 +947,7 @@ namespace TodoList.Views
             }
             UpdateDynamicColors();
             OnPropertyChanged(nameof(AppFontSize));
+            System.Windows.Data.CollectionViewSource.GetDefaultView(_vm.Tasks).Refresh();
             TaskList.InvalidateMeasure();
             TaskList.UpdateLayout();
         }

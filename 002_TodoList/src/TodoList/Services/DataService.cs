@@ -66,9 +66,10 @@ public class DataService
 
     public void SaveSettings() => WriteJson(Path.Combine(_settingsFolder, SettingsFile), Settings);
 
-    public void SaveTodayTasks() => WriteJson(Path.Combine(DataFolder, TodayFile), TodayTasks.ToList());
+    /// <summary>False when the file could not be written.</summary>
+    public bool SaveTodayTasks() => WriteJson(Path.Combine(DataFolder, TodayFile), TodayTasks.ToList());
 
-    public void SaveProjects() => WriteJson(Path.Combine(DataFolder, LongTermFile), Projects.ToList());
+    public bool SaveProjects() => WriteJson(Path.Combine(DataFolder, LongTermFile), Projects.ToList());
 
     public void AddProject(Project project)
     {
@@ -118,8 +119,7 @@ public class DataService
         var oldProjects = Projects.ToList();
         Replace(TodayTasks, today);
         Replace(Projects, projects);
-        if (!WriteJson(Path.Combine(DataFolder, TodayFile), TodayTasks.ToList())
-            || !WriteJson(Path.Combine(DataFolder, LongTermFile), Projects.ToList()))
+        if (!SaveTodayTasks() || !SaveProjects())
         {
             Replace(TodayTasks, oldToday);
             Replace(Projects, oldProjects);

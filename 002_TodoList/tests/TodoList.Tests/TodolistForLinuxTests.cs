@@ -117,6 +117,27 @@ namespace TodoList.Tests
         }
 
         [Fact]
+        public void ATasksColoursSurviveASaveAndReopen()
+        {
+            string file = WriteSample();
+            TodolistCtrl list = Open(file);
+            CTask second = Node(list, 1).Task;
+            second.Colour = 255;
+            second.TextColour = "65280";
+            second.TextWebColour = "#00FF00";
+            second.WebColour = "#FF0000";
+
+            list.DataChanged = true;
+            list.WriteToXml();
+            CTask reopened = Node(Open(file), 1).Task;
+
+            Assert.Equal(255, reopened.Colour);
+            Assert.Equal("65280", reopened.TextColour);
+            Assert.Equal("#00FF00", reopened.TextWebColour);
+            Assert.Equal("#FF0000", reopened.WebColour);
+        }
+
+        [Fact]
         public void AddFromTheContextMenuAndTheInsertKeyAddsNewTasks()
         {
             TodolistCtrl list = Open(WriteSample());
@@ -207,6 +228,20 @@ namespace TodoList.Tests
         }
 
         [Fact]
+        public void CloseAndSaveAsWithNoListOpenDoNothing()
+        {
+            using (MainForm form = new MainForm(PreferencesXml.GetPreferences(typeof(MainForm).Assembly)))
+            {
+                Call(form, "OpenTodolistFile", WriteSample());
+                Call(form, "MnuFileCloseClick", form, EventArgs.Empty);
+
+                Call(form, "MnuFileCloseClick", form, EventArgs.Empty);
+                Call(form, "MnuFileSaveAsClick", form, EventArgs.Empty);
+                Assert.Empty(Get<TabControl>(form, "tabControl1").TabPages);
+            }
+        }
+
+        [Fact]
         public void RenamingATaskKeepsTheTitleUnlessTheEditIsCancelled()
         {
             TodolistCtrl list = Open(WriteSample());
@@ -241,6 +276,25 @@ namespace TodoList.Tests
             Assert.True(parent.Task.Complete);
             Assert.Null(parent.Task.Status);
             Assert.True(list.DataChanged);
+        }
+
+        [Fact]
+        public void ATickShowsInTheDetailsPanelAndAPercentDoneOf100TicksTheBox()
+        {
+            TodolistCtrl list = Open(WriteSample());
+            NumericUpDown percent = Get<NumericUpDown>(Get<TaskDetailsCtrl>(list, "taskDetailsCtrl1"), "numPercentDone");
+            TodoListTreeNode second = Node(list, 1);
+            Tree(list).SelectedNode = second;
+            Call(list, "TreeTasksAfterSelect", Tree(list), new TreeViewEventArgs(second));
+
+            second.Checked = true;
+            Assert.Equal(100, percent.Value);
+
+            percent.Value = 50;
+            Assert.False(second.Checked);
+            Assert.Equal(50, second.Task.PercentComplete);
+            percent.Value = 100;
+            Assert.True(second.Checked);
         }
 
         [Fact]

@@ -312,9 +312,7 @@ namespace uk.org.elrara.todolist
 
 			if (openFileDialog1.ShowDialog() == DialogResult.OK)
 			{
-				// The new value is the folder the dialog started in, which is not always the
-				// folder of the chosen file.
-				this.LastUsedDirectory = openFileDialog1.InitialDirectory;
+				this.LastUsedDirectory = Path.GetDirectoryName(openFileDialog1.FileName);
 				this.prefs.setPreference(PREF_LAST_SAVED_DIRECTORY,this.LastUsedDirectory);
 				this.prefs.setPreference(PREF_LAST_SAVED_DIRECTORY,this.LastUsedDirectory);
 				this.OpenTodolistFile(openFileDialog1.FileName);
@@ -353,8 +351,10 @@ namespace uk.org.elrara.todolist
 			SaveFileDialog saveFileDialog1 = new SaveFileDialog();
 
 			TabPage currentTabPage = tabControl1.SelectedTab;
-			// This assumes a tab is selected. With no tabs open, currentTabPage is null and this
-			// line throws.
+			if (currentTabPage == null)
+			{
+				return;
+			}
 			TodolistCtrl todolist = currentTabPage.Controls[0] as TodolistCtrl;
 			
 			saveFileDialog1.FileName = todolist.FileName;
@@ -382,7 +382,10 @@ namespace uk.org.elrara.todolist
 			log.Info("Closing current todolist");
 				
 			TabPage currentTabPage = tabControl1.SelectedTab;
-			// Same assumption as Save As: with no tab open, this throws.
+			if (currentTabPage == null)
+			{
+				return;
+			}
 			TodolistCtrl todolist = currentTabPage.Controls[0] as TodolistCtrl;
 			// The list is written before its tab is removed, so closing keeps the latest edits.
 			todolist.WriteToXml();

@@ -311,6 +311,8 @@ namespace uk.org.elrara.todolist
             {
                 ((TodoListTreeNode)e.Node).Clicked(e.Node.Checked);
                 m_bDataChanged = true;
+                // The panel shows the task as it now is.
+                this.taskDetailsCtrl1.Task = this.taskDetailsCtrl1.Task;
             }
         }
 		#endregion
@@ -627,6 +629,14 @@ namespace uk.org.elrara.todolist
         private void TaskDetailsCtrl1TodolistDataChanged(object sender, System.EventArgs e)
         {
             this.DataChanged = true;
+            // The selected node's box follows the task; set while loading, so it is no second tick.
+            TodoListTreeNode pNode = this.treeTasks.SelectedNode as TodoListTreeNode;
+            if (pNode != null && pNode.Task == this.taskDetailsCtrl1.Task)
+            {
+                LoadingData = true;
+                pNode.Checked = pNode.Task.Complete;
+                LoadingData = false;
+            }
         }
 
 		#endregion

@@ -290,10 +290,10 @@ namespace uk.org.elrara.todolist.engine
 					{
 						Category = xmlNode.Attributes.GetNamedItem("CATEGORY").InnerText;
 					}
-					if ( xmlNode.Attributes.GetNamedItem("COLOUR") != null
-						&& xmlNode.Attributes.GetNamedItem("COLOUR").InnerText.Length>0)
+					if ( xmlNode.Attributes.GetNamedItem("COLOR") != null
+						&& xmlNode.Attributes.GetNamedItem("COLOR").InnerText.Length>0)
 					{
-						Colour = Convert.ToInt64(xmlNode.Attributes.GetNamedItem("COLOUR").InnerText);
+						Colour = Convert.ToInt64(xmlNode.Attributes.GetNamedItem("COLOR").InnerText);
 					}
 					if ( xmlNode.Attributes.GetNamedItem("COMMENTS") != null
 						&& xmlNode.Attributes.GetNamedItem("COMMENTS").InnerText.Length>0)
@@ -390,15 +390,15 @@ namespace uk.org.elrara.todolist.engine
 					{
 						Status=xmlNode.Attributes.GetNamedItem("STATUS").InnerText;
 					}
-					if ( xmlNode.Attributes.GetNamedItem("TEXTCOLOUR") != null
-						&& xmlNode.Attributes.GetNamedItem("TEXTCOLOUR").InnerText.Length>0)
+					if ( xmlNode.Attributes.GetNamedItem("TEXTCOLOR") != null
+						&& xmlNode.Attributes.GetNamedItem("TEXTCOLOR").InnerText.Length>0)
 					{
-						TextColour=xmlNode.Attributes.GetNamedItem("TEXTCOLOUR").InnerText;
+						TextColour=xmlNode.Attributes.GetNamedItem("TEXTCOLOR").InnerText;
 					}
-					if ( xmlNode.Attributes.GetNamedItem("TEXTWEBCOLOUR") != null
-						&& xmlNode.Attributes.GetNamedItem("TEXTWEBCOLOUR").InnerText.Length>0)
+					if ( xmlNode.Attributes.GetNamedItem("TEXTWEBCOLOR") != null
+						&& xmlNode.Attributes.GetNamedItem("TEXTWEBCOLOR").InnerText.Length>0)
 					{
-						TextWebColour=xmlNode.Attributes.GetNamedItem("TEXTWEBCOLOUR").InnerText;
+						TextWebColour=xmlNode.Attributes.GetNamedItem("TEXTWEBCOLOR").InnerText;
 					}
 					if ( xmlNode.Attributes.GetNamedItem("TIMEESTIMATE") != null
 						&& xmlNode.Attributes.GetNamedItem("TIMEESTIMATE").InnerText.Length>0)
@@ -415,10 +415,10 @@ namespace uk.org.elrara.todolist.engine
 					{
 						VersionStr = xmlNode.Attributes.GetNamedItem("VERSION").InnerText;
 					}
-					if ( xmlNode.Attributes.GetNamedItem("WEBCOLOUR") != null
-						&& xmlNode.Attributes.GetNamedItem("WEBCOLOUR").InnerText.Length>0)
+					if ( xmlNode.Attributes.GetNamedItem("WEBCOLOR") != null
+						&& xmlNode.Attributes.GetNamedItem("WEBCOLOR").InnerText.Length>0)
 					{
-						WebColour=xmlNode.Attributes.GetNamedItem("WEBCOLOUR").InnerText;
+						WebColour=xmlNode.Attributes.GetNamedItem("WEBCOLOR").InnerText;
 					}
 					
 					// read child tasks recursively here.

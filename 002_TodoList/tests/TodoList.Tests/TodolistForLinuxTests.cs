@@ -242,6 +242,27 @@ namespace TodoList.Tests
         }
 
         [Fact]
+        public void CloseWithATasksRenameBoxOpenClosesTheList()
+        {
+            using (MainForm form = new MainForm(PreferencesXml.GetPreferences(typeof(MainForm).Assembly)))
+            {
+                form.Show();
+                TabControl tabs = Get<TabControl>(form, "tabControl1");
+                // Showing the form reopens the lists that an earlier test left in the preferences.
+                tabs.TabPages.Clear();
+                Call(form, "OpenTodolistFile", WriteSample());
+                TodolistCtrl list = (TodolistCtrl)tabs.TabPages[0].Controls[0];
+                Tree(list).Focus();
+                Tree(list).SelectedNode = Node(list, 1);
+                Node(list, 1).BeginEdit();
+                Application.DoEvents();
+
+                Call(form, "MnuFileCloseClick", form, EventArgs.Empty);
+                Assert.Empty(tabs.TabPages);
+            }
+        }
+
+        [Fact]
         public void RenamingATaskKeepsTheTitleUnlessTheEditIsCancelled()
         {
             TodolistCtrl list = Open(WriteSample());

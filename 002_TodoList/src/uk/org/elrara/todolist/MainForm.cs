@@ -390,7 +390,9 @@ namespace uk.org.elrara.todolist
 			// The list is written before its tab is removed, so closing keeps the latest edits.
 			todolist.WriteToXml();
 			// Under Mono, removing the last tab while the focus is inside it throws, so the focus
-			// moves to the tab control first.
+			// moves to the tab control first. With a task's rename box open, the first move only
+			// ends the rename and the focus goes back to the tree, so it is moved a second time.
+			tabControl1.Focus();
 			tabControl1.Focus();
 			tabControl1.TabPages.Remove(currentTabPage);
 			statLoadedListCount.Text = tabControl1.TabPages.Count + " lists loaded";

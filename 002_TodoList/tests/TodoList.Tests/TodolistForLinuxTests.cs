@@ -263,6 +263,25 @@ namespace TodoList.Tests
         }
 
         [Fact]
+        public void ClosingTheFirstOfTwoListsShowsTheOtherListsPage()
+        {
+            using (MainForm form = new MainForm(PreferencesXml.GetPreferences(typeof(MainForm).Assembly)))
+            {
+                form.Show();
+                TabControl tabs = Get<TabControl>(form, "tabControl1");
+                tabs.TabPages.Clear();
+                Call(form, "OpenTodolistFile", WriteSample());
+                Call(form, "OpenTodolistFile", WriteSample());
+                tabs.SelectedIndex = 0;
+                Application.DoEvents();
+
+                Call(form, "MnuFileCloseClick", form, EventArgs.Empty);
+                Application.DoEvents();
+                Assert.True(Assert.Single(tabs.TabPages.Cast<TabPage>()).Visible);
+            }
+        }
+
+        [Fact]
         public void RenamingATaskKeepsTheTitleUnlessTheEditIsCancelled()
         {
             TodolistCtrl list = Open(WriteSample());

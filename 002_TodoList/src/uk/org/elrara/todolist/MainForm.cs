@@ -395,6 +395,12 @@ namespace uk.org.elrara.todolist
 			tabControl1.Focus();
 			tabControl1.Focus();
 			tabControl1.TabPages.Remove(currentTabPage);
+			// Under Mono, removing the selected tab leaves the next one selected without showing
+			// its page, and selecting it again changes nothing, so its page is shown here.
+			if (tabControl1.SelectedTab != null)
+			{
+				tabControl1.SelectedTab.Show();
+			}
 			statLoadedListCount.Text = tabControl1.TabPages.Count + " lists loaded";
 		}
 

@@ -17,15 +17,19 @@ namespace ToDoList.Controllers
 
             return View(viewModel);
         }
-        public RedirectResult Insert(ToDoItem toDoItem)
+        [HttpPost]
+        [ValidateAntiForgeryToken]
+        public async Task<RedirectResult> Insert(ToDoItem toDoItem)
         {
-            var isValidModelState = TryUpdateModelAsync(toDoItem);
+            var isValidModelState = await TryUpdateModelAsync(toDoItem);
 
             DBManager.Instance.InsertToDo(toDoItem);
 
             return Redirect(Url.ActionLink("Index"));
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public JsonResult Delete(int id)
         {
             DBManager.Instance.DeleteToDo(id);
@@ -44,9 +48,11 @@ namespace ToDoList.Controllers
             return Json(result);
         }
 
-        public RedirectResult Update(ToDoItem toDoItem)
+        [HttpPost]
+        [ValidateAntiForgeryToken]
+        public async Task<RedirectResult> Update(ToDoItem toDoItem)
         {
-            var isValidModelState = TryUpdateModelAsync(toDoItem);
+            var isValidModelState = await TryUpdateModelAsync(toDoItem);
             DBManager.Instance.Update(toDoItem);
 
             return Redirect(Url.ActionLink("Index"));

@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Http.Json;
+using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Mvc.Testing;
 using SqlServer;
 using ToDoList.DBContexts;
@@ -31,8 +32,14 @@ public class HomeControllerTests : IDisposable
         _server.Stop();
     }
 
-    private Task<HttpResponseMessage> Post(string action, params (string Key, string Value)[] fields) =>
-        _client.PostAsync(action, new FormUrlEncodedContent(fields.Select(f => new KeyValuePair<string, string>(f.Key, f.Value))));
+    // Posts as the page's form does, with the anti-forgery token of the page just loaded.
+    private async Task<HttpResponseMessage> Post(string action, params (string Key, string Value)[] fields)
+    {
+        string page = await _client.GetStringAsync("/");
+        string token = Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+        return await _client.PostAsync(action, new FormUrlEncodedContent(fields.Append((Key: "__RequestVerificationToken", Value: token))
+            .Select(f => new KeyValuePair<string, string>(f.Key, f.Value))));
+    }
 
     [Fact]
     public async Task IndexListsEveryToDoWithItsButtons()
@@ -66,10 +73,22 @@ public class HomeControllerTests : IDisposable
         await Post("/Home/Insert", ("Name", "Keep"));
         await Post("/Home/Insert", ("Name", "Drop"));
 
-        var left = await _client.GetFromJsonAsync<List<ToDoItem>>("/Home/Delete?id=2");
+        var left = await (await Post("/Home/Delete", ("id", "2"))).Content.ReadFromJsonAsync<List<ToDoItem>>();
 
         Assert.Equal("Keep", Assert.Single(left!).Name);
         Assert.DoesNotContain("Drop", await _client.GetStringAsync("/"));
+    }
+
+    [Fact]
+    public async Task ALinkOrAPostWithoutTheFormsTokenChangesNothing()
+    {
+        await Post("/Home/Insert", ("Name", "Keep"));
+
+        Assert.Equal(HttpStatusCode.MethodNotAllowed, (await _client.GetAsync("/Home/Delete?id=1")).StatusCode);
+        Assert.Equal(HttpStatusCode.MethodNotAllowed, (await _client.GetAsync("/Home/Insert?Name=Spam")).StatusCode);
+        var forged = new FormUrlEncodedContent(new Dictionary<string, string> { ["id"] = "1" });
+        Assert.Equal(HttpStatusCode.BadRequest, (await _client.PostAsync("/Home/Delete", forged)).StatusCode);
+        Assert.Equal("Keep", Assert.Single(DBManager.Instance.GetAllToDos().ToDoItems).Name);
     }
 
     [Fact]

@@ -2,7 +2,8 @@
 $(function () {
     $(document).on('click', '.deleteBtn', function () {
         var card = $(this).closest('.set-card-body');
-        $.get('/Home/Delete', { id: $(this).data('id') }, function () {
+        var token = $('input[name="__RequestVerificationToken"]').val();
+        $.post('/Home/Delete', { id: $(this).data('id'), __RequestVerificationToken: token }, function () {
             card.remove();
         });
     });

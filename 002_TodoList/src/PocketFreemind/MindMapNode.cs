@@ -10,11 +10,13 @@ namespace PocketFreemind
     protected List<MindMapItemBase> _Items = new List<MindMapItemBase>();
     protected Dictionary<string, string> _Attributes = new Dictionary<string, string>();
     
+    private static readonly Random _Random = new Random();
+    
     public MindMapNode()
     {
       // The random ID is overwritten when FromXml runs, since it clears all attributes first; only
-      // nodes built in code keep it. Two such nodes can draw the same number.
-      _Attributes.Add("ID", "Freemind_Link_"+new Random().Next().ToString());
+      // nodes built in code keep it. One shared generator keeps nodes made together apart.
+      _Attributes.Add("ID", "Freemind_Link_"+_Random.Next().ToString());
     }
     
     public string ID

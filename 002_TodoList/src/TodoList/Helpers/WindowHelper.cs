@@ -36,6 +36,7 @@ namespace TodoList.Helpers
         private const uint SWP_NOACTIVATE = 0x0010;
         private const uint SWP_FRAMECHANGED = 0x0020;
         private const uint GW_HWNDNEXT = 2;
+        private const uint GW_HWNDPREV = 3;
         private const uint GW_OWNER = 4;
 
         // DWM
@@ -258,9 +259,9 @@ namespace TodoList.Helpers
                     return false;
                 }
 
-                // GW_HWNDNEXT walks down the Z order, to windows below this one. Each sibling
-                // found here lies underneath, and visible overlap with it is counted.
-                IntPtr sibling = GetWindow(hwnd, GW_HWNDNEXT);
+                // GW_HWNDPREV walks up the Z order, to windows above this one. Each sibling
+                // found here lies on top, and visible overlap with it is counted.
+                IntPtr sibling = GetWindow(hwnd, GW_HWNDPREV);
                 while (sibling != IntPtr.Zero)
                 {
                     if (IsWindowVisible(sibling))
@@ -285,7 +286,7 @@ namespace TodoList.Helpers
                         }
                     }
 
-                    sibling = GetWindow(sibling, GW_HWNDNEXT);
+                    sibling = GetWindow(sibling, GW_HWNDPREV);
                 }
 
                 return false;

@@ -24,8 +24,8 @@ public class SqliteDataService : IDataService
         var dbPath = Path.Combine(directory, "TodoList.sqlite");
         _database = new SQLiteAsyncConnection(dbPath);
         // Blocks on the async call so the table exists before any other method runs; on a UI
-        // thread this can stall construction.
-        _ = _database.CreateTableAsync<TodoItem>().Result;
+        // thread this can stall construction. ImplicitPK makes the Id property the primary key.
+        _ = _database.CreateTableAsync<TodoItem>(CreateFlags.ImplicitPK).Result;
     }
 
     /// <summary>

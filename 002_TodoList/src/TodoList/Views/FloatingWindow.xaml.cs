@@ -483,7 +483,7 @@ namespace TodoList.Views
                 return;
             }
 
-            if (_editFocusAttempts >= 5)
+            if (_editFocusAttempts >= 5 && _editFocusStableChecks == 0)
             {
                 _editFocusTimer.Stop();
                 ExitEditMode();

@@ -12,10 +12,10 @@ namespace TodoList.Views
     {
         private LongTermViewModel _vm;
         /// <summary>
-        /// Matches the checkbox's unchecked default only after the first toggle; until then
-        /// completed tasks are listed.
+        /// Matches the checkbox's unchecked default, so completed tasks are hidden until it is
+        /// ticked.
         /// </summary>
-        private bool _showCompleted = true;
+        private bool _showCompleted = false;
 
         public LongTermWindow()
         {

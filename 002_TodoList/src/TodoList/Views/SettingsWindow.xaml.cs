@@ -136,7 +136,7 @@ namespace TodoList.Views
 
         private void BtnBrowseDataPath_Click(object sender, RoutedEventArgs e)
         {
-            var dialog = new System.Windows.Forms.FolderBrowserDialog();
+            using var dialog = new System.Windows.Forms.FolderBrowserDialog();
             dialog.Description = "选择数据存储目录";
             // The new folder only fills the box; it takes effect when Save is pressed.
             if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)

@@ -88,6 +88,36 @@ namespace TodoList.Tests
             Assert.False(string.IsNullOrEmpty(Node(list, 0).Task.CommentsStr));
             list.WriteToXml();
             Assert.Equal("not a todo list", File.ReadAllText(file));
+
+            // A list without its PROJECTNAME fails after the tree stopped painting: the placeholder
+            // is still shown, and the engine opens the file without throwing.
+            File.WriteAllText(file, Sample.Replace("PROJECTNAME=\"Sample\" ", ""));
+            using (Form form = new Form())
+            {
+                list = new TodolistCtrl();
+                list.Engine = new TodolistEngine();
+                form.Controls.Add(list);
+                form.Show();
+                list.ReadFromXml(file);
+                Assert.True(Node(list, 0).IsVisible);
+            }
+            TodolistEngine engine = new TodolistEngine();
+            engine.OpenFile(file);
+            Assert.NotNull(engine.CurrentList);
+        }
+
+        [Fact]
+        public void AFailedSaveLeavesTheFileAsItWas()
+        {
+            string file = Path.Combine(NewFolder(), "sample.tdl");
+            string text = Sample.Replace("FILEVERSION=\"7\"", "FILEVERSION=\"seven\"");
+            File.WriteAllText(file, text);
+            TodolistCtrl list = Open(file);
+
+            list.DataChanged = true;
+
+            Assert.Throws<FormatException>(() => list.WriteToXml());
+            Assert.Equal(text, File.ReadAllText(file));
         }
 
         [Fact]
@@ -107,6 +137,7 @@ namespace TodoList.Tests
             Assert.Equal("Parent notes", parent.GetAttribute("COMMENTS"));
             Assert.Equal("100", ((XmlElement)parent.SelectSingleNode("TASK[@TITLE='Done child']")).GetAttribute("PERCENTDONE"));
             Assert.NotNull(parent.SelectSingleNode("TASK[@TITLE='Open child']"));
+            Assert.Equal("0", ((XmlElement)root.SelectSingleNode("TASK[@TITLE='Second']")).GetAttribute("TIMESPENT"));
             Assert.False(list.DataChanged);
 
             // A second save keeps the project name as it was, with only the version raised again.

@@ -445,6 +445,7 @@ namespace uk.org.elrara.todolist
 			aboutBox.ApplicationName = "Todolist for Linux";
 			aboutBox.ApplicationVersion = AppVersion.VersionString;
 			aboutBox.ShowDialog();
+			aboutBox.Dispose();
 		}
 
 		/// <summary>

@@ -339,7 +339,7 @@ namespace uk.org.elrara.todolist
                 xmlDoc.XmlResolver = null;
                 xmlDoc.Load( filename );
 				// BeginUpdate must be balanced by EndUpdate. If Load throws, the tree has not yet
-				// been put into update mode. If a later step throws, EndUpdate is skipped.
+				// been put into update mode. If a later step throws, the catch below ends it.
 				treeTasks.BeginUpdate();
 				treeTasks.Nodes.Clear();
                 if (xmlDoc.GetElementsByTagName("TODOLIST").Count > 0)
@@ -425,6 +425,7 @@ namespace uk.org.elrara.todolist
                 tn.SelectedImageIndex = 4;
 				treeTasks.Nodes.Add( tn );
 				tn.Expand();
+				treeTasks.EndUpdate();
 			}
 
             log.Info( "TodolistCtrl::setting checked for each task" );
@@ -534,6 +535,7 @@ namespace uk.org.elrara.todolist
         {
             if ( DataChanged )
             {
+                bool bBackedUp = false;
                 if (System.IO.File.Exists(m_strFile))
                 {
                     //if a .bak file already exists delete it..
@@ -543,11 +545,14 @@ namespace uk.org.elrara.todolist
                     }
                     //rename the old xml file to back it up.
                     System.IO.File.Move(m_strFile, m_strFile + ".bak");
+                    bBackedUp = true;
                 }
 
                 //create new xml file   
 
                 XmlTextWriter xmlWriter = new XmlTextWriter(m_strFile, System.Text.Encoding.UTF8);
+                try
+                {
                 xmlWriter.Formatting=Formatting.Indented;
                 xmlWriter.Indentation=4;
                 xmlWriter.IndentChar=' ';
@@ -580,6 +585,18 @@ namespace uk.org.elrara.todolist
                 xmlWriter.WriteEndDocument();
                 xmlWriter.Flush();
                 xmlWriter.Close();
+                }
+                catch
+                {
+                    // A failed write closes the file and puts the old one back from its backup.
+                    xmlWriter.Close();
+                    if ( bBackedUp )
+                    {
+                        System.IO.File.Delete(m_strFile);
+                        System.IO.File.Move(m_strFile + ".bak", m_strFile);
+                    }
+                    throw;
+                }
                 DataChanged = false;
                 // The text box is set while LoadingData is true, so TxtListNameTextChanged does not
                 // copy this decorated text into m_sProjectName.

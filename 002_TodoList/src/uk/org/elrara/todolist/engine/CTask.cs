@@ -18,7 +18,7 @@ namespace uk.org.elrara.todolist.engine
 		private long  m_iPriorityColour = 5;
 		private Int16 m_iRisk = 5; // 0-5
 		private Int16 m_iTimeEstimate = 5; // number
-		private decimal  m_dTimeSpent = 5; // number
+		private decimal  m_dTimeSpent = 0; // number
 		private bool m_bComplete =false;
 		private string m_strAllocatedBy=null;
 		private string m_strAllocatedTo=null;
@@ -424,14 +424,14 @@ namespace uk.org.elrara.todolist.engine
 					// read child tasks recursively here.
 					if (xmlNode.HasChildNodes)
 					{
-						// Every child node becomes a CTask and is added, whatever its name. A
-						// child that is not a TASK element is added with default values, because
-						// ReadFromXml reads nothing from it.
+						// Only TASK children are added as subtasks; comments, whitespace and
+						// other elements are skipped.
 						for (int count = 0; count < xmlNode.ChildNodes.Count; count++)
 						{
 							CTask childTask = new CTask();
 							childTask.ReadFromXml(xmlNode.ChildNodes[count]);
-							childTasks.Add(childTask);
+							if (xmlNode.ChildNodes[count].Name.ToUpper() == "TASK")
+								childTasks.Add(childTask);
 						}
 					}
 				}
@@ -546,7 +546,7 @@ namespace uk.org.elrara.todolist.engine
 			if ( ""!=TimeEstUnits )
 				xmlWriter.WriteAttributeString("","TIMEESTUNITS", "", TimeEstUnits);
 			// TimeSpent is always written. A task never given a value writes the field default of
-			// 5.
+			// 0.
 			xmlWriter.WriteAttributeString("","TIMESPENT", "", TimeSpent.ToString());
 			xmlWriter.WriteAttributeString("","TITLE", "", Title);
 			if ( ""!=VersionStr)

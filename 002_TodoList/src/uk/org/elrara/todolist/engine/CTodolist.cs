@@ -76,7 +76,7 @@ namespace uk.org.elrara.todolist.engine
                     m_sProjectName = xndRoot.Attributes.GetNamedItem("PROJECTNAME").InnerText;
                     m_sFileFormat = xndRoot.Attributes.GetNamedItem("FILEFORMAT").InnerText;
                     // NEXTUNIQUEID must fit in a short, or Convert.ToInt16 throws
-                    // OverflowException, which also escapes the XmlException handler.
+                    // OverflowException, which the handler below logs like any other failure.
                     m_iNextUniqueID = Convert.ToInt16(xndRoot.Attributes.GetNamedItem("NEXTUNIQUEID").InnerText);
 
                     //from TDL.cpp:VC++.net defines:
@@ -135,7 +135,7 @@ namespace uk.org.elrara.todolist.engine
                         }
                 }
             }
-			catch( XmlException exc )
+			catch( Exception exc )
 			{
                 log.Error("CTodolist:exception caught reading an xml task [" + exc.Message + "]");
             }

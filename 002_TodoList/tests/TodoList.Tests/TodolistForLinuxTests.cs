@@ -94,11 +94,9 @@ namespace TodoList.Tests
             File.WriteAllText(file, Sample.Replace("PROJECTNAME=\"Sample\" ", ""));
             using (Form form = new Form())
             {
-                list = new TodolistCtrl();
-                list.Engine = new TodolistEngine();
+                list = Open(file);
                 form.Controls.Add(list);
                 form.Show();
-                list.ReadFromXml(file);
                 Assert.True(Node(list, 0).IsVisible);
             }
             TodolistEngine engine = new TodolistEngine();

@@ -21,7 +21,7 @@ namespace ToDoList.Controllers
         [ValidateAntiForgeryToken]
         public async Task<RedirectResult> Insert(ToDoItem toDoItem)
         {
-            var isValidModelState = await TryUpdateModelAsync(toDoItem);
+            await TryUpdateModelAsync(toDoItem);
 
             DBManager.Instance.InsertToDo(toDoItem);
 
@@ -52,7 +52,7 @@ namespace ToDoList.Controllers
         [ValidateAntiForgeryToken]
         public async Task<RedirectResult> Update(ToDoItem toDoItem)
         {
-            var isValidModelState = await TryUpdateModelAsync(toDoItem);
+            await TryUpdateModelAsync(toDoItem);
             DBManager.Instance.Update(toDoItem);
 
             return Redirect(Url.ActionLink("Index"));

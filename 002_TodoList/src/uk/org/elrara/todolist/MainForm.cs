@@ -275,8 +275,8 @@ namespace uk.org.elrara.todolist
 		}
 		
 		/// <summary>
-		/// A new list gets no file name, and its tab shows the placeholder name until the list is
-		/// saved.
+		/// A new list keeps the default file name TodoList.tdl until Save As, and its tab shows the
+		/// placeholder name.
 		/// </summary>
 		private void MnuFileNewClick(object sender, EventArgs e)
 		{
@@ -313,7 +313,6 @@ namespace uk.org.elrara.todolist
 			if (openFileDialog1.ShowDialog() == DialogResult.OK)
 			{
 				this.LastUsedDirectory = Path.GetDirectoryName(openFileDialog1.FileName);
-				this.prefs.setPreference(PREF_LAST_SAVED_DIRECTORY,this.LastUsedDirectory);
 				this.prefs.setPreference(PREF_LAST_SAVED_DIRECTORY,this.LastUsedDirectory);
 				this.OpenTodolistFile(openFileDialog1.FileName);
 			}
@@ -362,7 +361,6 @@ namespace uk.org.elrara.todolist
 			saveFileDialog1.InitialDirectory = @"" + Path.DirectorySeparatorChar;
 		    saveFileDialog1.Filter = "Todolist files (*.tdl,*.xml)|*.tdl;*.xml|All files (*.*)|*.*";
 		    saveFileDialog1.FilterIndex = 1 ;
-		    saveFileDialog1.FileName = todolist.FileName;
 
 			if (saveFileDialog1.ShowDialog() == DialogResult.OK)
 			{
@@ -545,8 +543,6 @@ namespace uk.org.elrara.todolist
 									
 			try
 			{
-				todolist.ContextMenu = this.contextMenu1;
-										
 				// create a new tabpage for the todolist
 				TabPage tabPage = new TabPage();
 				tabPage.Controls.Add(todolist);

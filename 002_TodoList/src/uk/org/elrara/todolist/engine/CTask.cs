@@ -186,10 +186,7 @@ namespace uk.org.elrara.todolist.engine
 		}
 		public string StartDateStr { get { return m_dtStartDate.ToString("yyyy-MM-dd");}}
 		public string Status { get { return m_strStatus;} set { m_strStatus=value;} }
-		/// <summary>
-		/// Parsing the value's own string gives back the same Int16, so this returns m_iTaskId.
-		/// </summary>
-		public Int16 TaskId { get { return Int16.Parse(m_iTaskId.ToString());} 
+		public Int16 TaskId { get { return m_iTaskId;} 
 			set 
 			{
 				if ( value >= 0 && value <= 0x4000)

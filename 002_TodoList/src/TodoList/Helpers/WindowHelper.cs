@@ -326,8 +326,8 @@ namespace TodoList.Helpers
 
                 // A failing DWM call, for example with composition off, leaves the window treated
                 // as not cloaked.
-                int clockResult = DwmGetWindowAttributeInt(foregroundRoot, DWMWA_CLOAKED, out int cloakedValue, Marshal.SizeOf(typeof(int)));
-                if (clockResult == 0 && cloakedValue != 0)
+                int cloakResult = DwmGetWindowAttributeInt(foregroundRoot, DWMWA_CLOAKED, out int cloakedValue, Marshal.SizeOf(typeof(int)));
+                if (cloakResult == 0 && cloakedValue != 0)
                 {
                     return false;
                 }
@@ -537,8 +537,8 @@ namespace TodoList.Helpers
 
             // Cloaked windows, such as those on another virtual desktop, are still reported as
             // visible by IsWindowVisible, so they are skipped here.
-            int clockResult = DwmGetWindowAttributeInt(pointRoot, DWMWA_CLOAKED, out int cloakedValue, Marshal.SizeOf(typeof(int)));
-            if (clockResult == 0 && cloakedValue != 0)
+            int cloakResult = DwmGetWindowAttributeInt(pointRoot, DWMWA_CLOAKED, out int cloakedValue, Marshal.SizeOf(typeof(int)));
+            if (cloakResult == 0 && cloakedValue != 0)
             {
                 return false;
             }

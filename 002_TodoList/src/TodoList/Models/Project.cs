@@ -97,7 +97,7 @@ namespace TodoList.Models
             {
                 // Shows remaining over total, for example 5 tasks with 2 done gives "Name（进行中
                 // 3/5）".
-                return "" + Name + "（进行中 " + (TotalCount - CompletedCount) + "/" + TotalCount + "）";
+                return Name + "（进行中 " + (TotalCount - CompletedCount) + "/" + TotalCount + "）";
             }
         }
 
